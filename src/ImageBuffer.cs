@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.IO;
+using System.Collections;
+using System.Windows.Forms;
+using System.Drawing;
+using System.Threading;
+
+namespace XmlWin
+{
+    /// <summary>
+    /// Loads images for picture boxes on a background thread and caches them by file name.
+    /// </summary>
+    public class ImageBuffer
+    {
+        /// <summary>
+        /// Keyed by the file name exactly as given, so two spellings of the same path are cached
+        /// twice.
+        /// </summary>
+        private Hashtable htImages = null;
+        private List<string> lsImageFileNames = null;
+        private List<PictureBox> lsImageControls = null;
+        /// <summary>
+        /// Set back to null by the loader thread when it finishes, including after an abort.
+        /// </summary>
+        private Thread thr = null;
+
+        public ImageBuffer()
+        {
+            ResetBuffer();
+            ResetQueue();
+        }
+
+        private delegate void SetImageDelegate(PictureBox pb, Image img);
+
+        private string sError = "";
+        public string Error
+        {
+            get
+            {
+                return sError;
+            }
+        }
+        private void ClearError()
+        {
+            sError = "";
+        }
+        private void LogError(string asError)
+        {
+            sError = sError + asError + Environment.NewLine + Environment.NewLine;
+        }
+
+        private const string csCantLoadImage = "Nejde načíst obrázek: ";
+        public Image ImageFromFileEx(string sImageFileName)
+        {
+            WebRequest req = null;
+            WebResponse rsp = null;
+            Stream strm = null;
+            Image im = null;
+            if (sImageFileName.Length >= 7 && sImageFileName.Substring(0, 7).ToUpper() == "HTTP://")
+            {
+                try
+                {
+                    req = System.Net.WebRequest.Create(sImageFileName);
+                    rsp = req.GetResponse();
+                    strm = rsp.GetResponseStream();
+                    im = Image.FromStream(strm);
+                }
+                finally
+                {
+                    if (strm != null) strm.Close();
+                    if (rsp != null) rsp.Close();
+                }
+            }
+            else
+            {
+                if (sImageFileName.Length >= 8 && sImageFileName.Substring(0, 8).ToUpper() == "FILE:///")
+                    sImageFileName = sImageFileName.Substring(8);
+                im = Image.FromFile(sImageFileName);
+            }
+            return im;
+        }
+
+        /// <summary>
+        /// Re-enters itself through Invoke so that the picture box is only set on its owning UI
+        /// thread.
+        /// </summary>
+        private void SetImage(PictureBox pb, Image img)
+        {
+            if (pb.InvokeRequired)
+            {
+                //invoke in main thread
+                pb.Invoke(new SetImageDelegate(SetImage), pb, img);
+            }
+            else
+            {
+                //draw in main thread
+                pb.Image = img;
+            }
+        }
+        /// <summary>
+        /// Runs on the loader thread; the two queue lists are read by index, so names and boxes
+        /// must stay paired.
+        /// </summary>
+        private void LoadImages()
+        {
+            List<string> fns = lsImageFileNames;
+            List<PictureBox> boxes = lsImageControls;
+
+            ClearError();
+            // Queue entries with a null box are skipped without loading.
+            for (int i = 0; i < fns.Count; i++)
+                if (boxes[i] != null)
+                {
+                    Image img = GetFromBuffer(fns[i]);
+                    if (img != null)
+                    {
+                        SetImage(boxes[i], img);
+                    }
+                    else
+                    {
+                        try
+                        {
+                            img = ImageFromFileEx(fns[i]);
+                            if (img != null)
+                            {
+                                AddToBuffer(fns[i], img);
+                                if (boxes[i] != null) SetImage(boxes[i], img);
+                            }
+                        }
+                        catch (ThreadAbortException)
+                        {
+                            // Thread was aborted
+                            lsImageFileNames.Clear();
+                            lsImageControls.Clear();
+                            thr = null;
+                            throw;
+                        }
+                        catch (Exception exc)
+                        {
+                            LogError(csCantLoadImage + fns[i] + "\n" + exc.ToString());
+                        }
+                    }
+                }
+            lsImageFileNames.Clear();
+            lsImageControls.Clear();
+            thr = null;
+            // Errors are collected over the whole batch and shown in a single message box at the
+            // end.
+            if (Error != "")
+            {
+                MessageBox.Show(Error,
+                    "Upozornění", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+            }
+        }
+
+        /// <summary>
+        /// Prepare queue for loading images
+        /// </summary>
+        public void ResetQueue()
+        {
+            lsImageFileNames = new List<string>();
+            lsImageControls = new List<PictureBox>();
+        }
+
+        public void ResetBuffer()
+        {
+            if (htImages == null) htImages = new Hashtable(); else htImages.Clear();
+        }
+
+        /// <summary>
+        /// Add one image to load queue
+        /// </summary>
+        public void AddToQueue(string sImageFileName, PictureBox pb)
+        {
+            lsImageFileNames.Add(sImageFileName);
+            lsImageControls.Add(pb);
+        }
+
+        /// <summary>
+        /// When load images in background, check end of images loading
+        /// </summary>
+        public int QueueLength()
+        {
+            return lsImageFileNames.Count;
+        }
+
+        /// <summary>
+        /// An empty name clears the image; a cached image is set at once, anything else waits for
+        /// StartLoading.
+        /// </summary>
+        public void SetImageOrAddToQueue(string sImageFileName, PictureBox pb)
+        {
+            if (sImageFileName == "")
+                pb.Image = null;
+            else
+            {
+                Image img = (Image)(htImages[sImageFileName]);
+                if (img != null)
+                    pb.Image = img;
+                else
+                    AddToQueue(sImageFileName, pb);
+            }
+        }
+
+        /// <summary>
+        /// Start loading images
+        /// </summary>
+        public bool StartLoading()
+        {
+            // Returns false only while a previous load is still running; an empty queue starts
+            // nothing and returns true.
+            if (lsImageFileNames.Count > 0)
+            {
+                if (thr != null) // run on other funcion ?
+                    if (thr.IsAlive) // if yes, can not stop it, return "busy"
+                        return false;
+                thr = new Thread(new ThreadStart(LoadImages));
+                thr.Start();
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Cancel thread for loading images (when closing application)
+        /// </summary>
+        public void AbortLoading()
+        {
+            if (thr != null)
+                if (thr.IsAlive) thr.Abort();
+        }
+        public bool StillLoading()
+        {
+            return (thr != null && thr.IsAlive);
+        }
+
+        public void AddToBuffer(string sImageFileName, Image img)
+        {
+            // When the cache reaches 64 entries it is emptied completely rather than evicting
+            // single entries.
+            if (htImages.Count >= 64) htImages.Clear();
+            // Hashtable.Add throws on a duplicate key, so a name already cached by another path
+            // throws here.
+            htImages.Add(sImageFileName, img);
+        }
+
+        public Image GetFromBuffer(string sImageFileName)
+        {
+            return (Image)(htImages[sImageFileName]);
+        }
+    }
+}
