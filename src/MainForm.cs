@@ -3,7 +3,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
-using Tools;
+using static XmlWin.Tools;
 
 namespace XmlWin
 {

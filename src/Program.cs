@@ -29,7 +29,7 @@ namespace XmlWin
             Application.SetCompatibleTextRenderingDefault(false);
             // AppDir is the working directory at start up, not necessarily the folder holding the
             // program.
-            AppDir = Directory.GetCurrentDirectory() + '\\';
+            AppDir = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar;
             DefLog = new Logger();
             DefRunner = new Runner();
             DefRunner.SetVar("ApVer",AppVer);

@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace XmlWin.Tests
+{
+    /// <summary>
+    /// Sets up the shared objects as Program.Main does, in a fresh working folder, and writes the
+    /// form files a test loads.
+    /// </summary>
+    public abstract class ProgramTest : IDisposable
+    {
+        protected readonly string Dir;
+
+        protected ProgramTest()
+        {
+            Dir = Path.Combine(Path.GetTempPath(), "xmlwin-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Dir);
+            Program.AppDir = Dir + Path.DirectorySeparatorChar;
+            Program.DefLog = new Logger();
+            Program.DefRunner = new Runner();
+            Program.DefRunner.SetVar("ApVer", Program.AppVer);
+            Program.DefImageBuffer = new ImageBuffer();
+        }
+
+        protected string Write(string name, string text)
+        {
+            string path = Path.Combine(Dir, name);
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        /// <summary> Loads a form file as OpenXml does, without showing it. </summary>
+        protected XmlForm Load(string xml)
+        {
+            XmlForm form = new XmlForm();
+            Assert.True(form.LoadXml(Write("t.form.xml", xml)), form.Error);
+            return form;
+        }
+
+        /// <summary> Runs a script on the form and returns the variable it set. </summary>
+        protected object Run(XmlForm form, string script, string variable)
+        {
+            Program.DefRunner.Execute(script, form);
+            Assert.Equal("", Program.DefRunner.Error);
+            return Program.DefRunner.GetVar(variable);
+        }
+
+        protected MainForm ShowMain()
+        {
+            Program.frmMain = new MainForm();
+            Program.frmMain.Show();
+            return Program.frmMain;
+        }
+
+        public void Dispose()
+        {
+            if (Program.frmMain != null)
+            {
+                Program.frmMain.Close();
+                Program.frmMain.Dispose();
+                Program.frmMain = null;
+            }
+            Directory.Delete(Dir, true);
+        }
+    }
+}
