@@ -431,6 +431,7 @@ public class Runner
 							throw new Exception(csErrorInFunction + str, e);
 						}
 						oItem = GetVar("result");
+						str2 = sr.Read();
 					}
 					else if (htVariables.Contains(str))
 					{
@@ -720,6 +721,7 @@ public class Runner
 					else throw new Exception(csInvalidConversion + str2);
 
 					str2 = sr.Read();
+					if (str2 == "") break;
 				}
 
 				if (str2 == "and") chrOper = '&'; else

@@ -706,14 +706,13 @@ namespace XmlWin
     private void tsi_SelectedIndexChanged(object sender, EventArgs e)
     {
       Program.DefRunner.SetVar("sender", sender);
-      // Both toolstrip change handlers read the key ONCHANGED.
-      Execute(GetTagTS((ToolStripItem)sender, "ONCHANGED"));
+      Execute(GetTagTS((ToolStripItem)sender, "ONCHANGE"));
     }
 
     private void tsi_TextChanged(object sender, EventArgs e)
     {
       Program.DefRunner.SetVar("sender", sender);
-      Execute(GetTagTS((ToolStripItem)sender, "ONCHANGED"));
+      Execute(GetTagTS((ToolStripItem)sender, "ONCHANGE"));
     }
 
     #endregion
@@ -834,7 +833,8 @@ namespace XmlWin
         {
           try
           {
-            ((ComboBox)ic).SelectedValue = aoPropValue;
+            foreach (Tools.ComboBoxItemEx cbie in ((ComboBox)ic).Items)
+              if (Convert.ToString(cbie.Value) == Convert.ToString(aoPropValue)) ((ComboBox)ic).SelectedItem = cbie;
           }
           catch (Exception eCombo)
           {
@@ -1318,7 +1318,7 @@ namespace XmlWin
         // Read as the native type (bool, int or object), not as the text form the setter accepts.
         if (actl is RadioButton) return ((RadioButton)actl).Checked;
         if (actl is ProgressBar) return ((ProgressBar)actl).Value;
-        if (actl is ComboBox) return ((ComboBox)actl).SelectedValue;
+        if (actl is ComboBox) return (((ComboBox)actl).SelectedItem as Tools.ComboBoxItemEx)?.Value;
         if (actl is TabControl) return ((TabControl)actl).SelectedIndex;
       }
 
