@@ -1,3 +1,9 @@
+using System.Drawing;
+using System.Linq;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -5,18 +11,84 @@ namespace XmlWin.Tests
 {
     public class MainFormTests : ProgramTest
     {
+        static ToolStrip Bar(MainForm main) { return (ToolStrip)main.Controls["toolStrip1"]; }
+        static ToolStripComboBox Url(MainForm main) { return (ToolStripComboBox)Bar(main).Items["tstURL"]; }
+
+        static void Enter(MainForm main, string address)
+        {
+            Url(main).Text = address;
+            Call(main, "tstURL_KeyPress", Url(main), new KeyPressEventArgs('\r'));
+        }
+
         [Fact]
         public void StartsWithToolbarImagesAndTheSavedHistory()
         {
             Write("dingo.ini", "URL=http://last.example/b.form.xml\nI=http://a.example/a.form.xml\nI=http://last.example/b.form.xml\n");
             MainForm main = ShowMain();
-            ToolStrip bar = (ToolStrip)main.Controls["toolStrip1"];
-            Assert.NotNull(bar.Items["tsbFile"].Image);
-            Assert.NotNull(bar.Items["tsbEdit"].Image);
-            ToolStripComboBox url = (ToolStripComboBox)bar.Items["tstURL"];
-            Assert.Equal("http://last.example/b.form.xml", url.Text);
+            Assert.NotNull(Bar(main).Items["tsbFile"].Image);
+            Assert.NotNull(Bar(main).Items["tsbEdit"].Image);
+            Assert.Equal("http://last.example/b.form.xml", Url(main).Text);
             Assert.Equal(new[] { "http://last.example/b.form.xml", "http://a.example/a.form.xml" },
-                new[] { url.Items[0].ToString(), url.Items[1].ToString() });
+                new[] { Url(main).Items[0].ToString(), Url(main).Items[1].ToString() });
+        }
+
+        [Fact]
+        public void HistoryKeepsTwentyNewestWithoutRepeats()
+        {
+            MainForm main = ShowMain();
+            for (int i = 0; i < 25; i++) main.AddUrl("u" + i);
+            main.AddUrl("u20");
+            Assert.Equal(20, Url(main).Items.Count);
+            Assert.Equal("u20", Url(main).Items[0].ToString());
+            Assert.Equal("u24", Url(main).Items[1].ToString());
+            Assert.Equal("u5", Url(main).Items[19].ToString());
+        }
+
+        [Fact]
+        public void EnterOpensABareHostAddressOverHttpWithItsPicture()
+        {
+            new Bitmap(3, 2).Save(Path.Combine(Dir, "pic.png"));
+            Write("a.form.xml", "<form x='40' y='30' onload=\"loaded = 'yes'\"><image name='img' src='pic.png'/></form>");
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            HttpListener http = new HttpListener();
+            http.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            http.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    HttpListenerContext ctx = http.GetContext();
+                    byte[] body = File.ReadAllBytes(Path.Combine(Dir, ctx.Request.Url.AbsolutePath.TrimStart('/')));
+                    ctx.Response.OutputStream.Write(body, 0, body.Length);
+                    ctx.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+
+            MainForm main = ShowMain();
+            Enter(main, "127.0.0.1:" + port + "/a.form.xml");
+            while (Program.DefImageBuffer.StillLoading()) Application.DoEvents();
+            http.Stop();
+
+            XmlForm form = (XmlForm)Assert.Single(main.MdiChildren);
+            Assert.Equal(new Point(40, 30), form.Location);
+            Assert.Equal("yes", Program.DefRunner.GetVar("loaded"));
+            Assert.Equal(new Size(3, 2), ((PictureBox)form.htControls["img"]).Image.Size);
+            Assert.Equal("http://127.0.0.1:" + port + "/a.form.xml", Url(main).Items[0].ToString());
+        }
+
+        [Fact]
+        public void FileAddressOpensOnEnterAndAgainOnDoubleClick()
+        {
+            string address = "file:///" + Write("b.form.xml", "<form text='B'/>");
+            MainForm main = ShowMain();
+            Enter(main, address);
+            Call(main, "toolStrip1_DoubleClick", Bar(main), System.EventArgs.Empty);
+            Assert.Equal(2, main.MdiChildren.Length);
+            Assert.All(main.MdiChildren, f => Assert.Equal("B", f.Text));
+            Assert.Equal(address, Assert.Single(Url(main).Items.Cast<object>()).ToString());
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -46,6 +47,21 @@ namespace XmlWin.Tests
             Program.DefRunner.Execute(script, form);
             Assert.Equal("", Program.DefRunner.Error);
             return Program.DefRunner.GetVar(variable);
+        }
+
+        /// <summary> Opens a form file in the main window as typing its address does. </summary>
+        protected XmlForm Open(string name, string xml)
+        {
+            XmlForm form = Program.frmMain.OpenXml(Write(name, xml));
+            Assert.NotNull(form);
+            return form;
+        }
+
+        /// <summary> Calls a handler or method that the program does not make public. </summary>
+        protected static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(target, args);
         }
 
         protected MainForm ShowMain()
