@@ -49,10 +49,10 @@ namespace XmlWin.Tests
             return Program.DefRunner.GetVar(variable);
         }
 
-        /// <summary> Opens a form file in the main window as typing its address does. </summary>
+        /// <summary> Opens a form file in the main window by the address the File button makes. </summary>
         protected XmlForm Open(string name, string xml)
         {
-            XmlForm form = Program.frmMain.OpenXml(Write(name, xml));
+            XmlForm form = Program.frmMain.OpenXml("file:///" + Write(name, xml));
             Assert.NotNull(form);
             return form;
         }

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -112,6 +114,24 @@ namespace XmlWin.Tests
             Assert.Contains("Očekávám ')'", Program.DefRunner.Error);
             Program.DefRunner.Execute("}", form);
             Assert.Contains("Nadbytečná '}'", Program.DefRunner.Error);
+        }
+    
+
+        [Fact]
+        public void ScriptsOpenGoCloseAndFocusFormsRelativeToTheForm()
+        {
+            ShowMain();
+            Directory.CreateDirectory(Path.Combine(Dir, "sub"));
+            Write("sub/b.form.xml", "<form text='B'><input name='i1'/><input name='i2'/></form>");
+            Write("c.form.xml", "<form text='C'/>");
+            XmlForm a = Open("a.form.xml", "<form text='A'/>");
+            Run(a, "open 'sub/b.form.xml'", "x");
+            XmlForm b = (XmlForm)Program.frmMain.MdiChildren.Single(f => f.Text == "B");
+            Run(b, "focus i2", "x");
+            Assert.Same(b.htControls["i2"], b.ActiveControl);
+            Run(b, "go '../c.form.xml'", "x");
+            Run(a, "close", "x");
+            Assert.Equal("C", Assert.Single(Program.frmMain.MdiChildren.Where(f => f.Visible)).Text);
         }
     }
 }
