@@ -131,7 +131,7 @@ namespace XmlWin.Tests
             Assert.Same(b.htControls["i2"], b.ActiveControl);
             Run(b, "go '../c.form.xml'", "x");
             Run(a, "close", "x");
-            Assert.Equal("C", Assert.Single(Program.frmMain.MdiChildren.Where(f => f.Visible)).Text);
+            Assert.Equal("C", Assert.Single(Program.frmMain.MdiChildren, f => f.Visible).Text);
         }
     }
 }
