@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Linq;
 using System.IO;
@@ -58,9 +59,10 @@ namespace XmlWin.Tests
             http.Start();
             new Thread(() =>
             {
-                while (true)
+                while (http.IsListening)
                 {
-                    HttpListenerContext ctx = http.GetContext();
+                    HttpListenerContext ctx;
+                    try { ctx = http.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
                     byte[] body = File.ReadAllBytes(Path.Combine(Dir, ctx.Request.Url.AbsolutePath.TrimStart('/')));
                     ctx.Response.OutputStream.Write(body, 0, body.Length);
                     ctx.Response.Close();
@@ -85,7 +87,7 @@ namespace XmlWin.Tests
             string address = "file:///" + Write("b.form.xml", "<form text='B'/>");
             MainForm main = ShowMain();
             Enter(main, address);
-            Call(main, "toolStrip1_DoubleClick", Bar(main), System.EventArgs.Empty);
+            Call(main, "toolStrip1_DoubleClick", Bar(main), EventArgs.Empty);
             Assert.Equal(2, main.MdiChildren.Length);
             Assert.All(main.MdiChildren, f => Assert.Equal("B", f.Text));
             Assert.Equal(address, Assert.Single(Url(main).Items.Cast<object>()).ToString());
