@@ -70,6 +70,8 @@ namespace XmlWin.Tests
             dot.Text = "5";
             dot.DoFormat();
             Assert.Equal("5.000", dot.Text);
+            dot.Text = "1234.5";
+            Assert.Equal(1234.5, Run(form, "v = d.value", "v"));
         }
     }
 }

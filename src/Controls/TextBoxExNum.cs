@@ -2,6 +2,7 @@ namespace XmlWin.Controls
 {
     using System;
     using System.Drawing;
+    using System.Globalization;
     using System.Text;
     using System.Windows.Forms;
 
@@ -279,7 +280,7 @@ namespace XmlWin.Controls
                       return;
                   }
                   // Any zero value, such as "0,00", is cleared when ZeroIsEmptyString is set.
-                  if(Convert.ToDouble(NoSpaces(sNumbers,false)) == 0)
+                  if(ToDouble(NoSpaces(sNumbers,false)) == 0)
                   {
                       s_OldText = this.Text = "";
                       return;
@@ -305,7 +306,7 @@ namespace XmlWin.Controls
         /// <summary>
         /// Parses after turning every mark into Delimiter and removing spaces. A lone mark, a lone
         /// "-" or "-" followed by a mark gives 0 rather than throwing. A lone "-" gives -1 when
-        /// MinusIsM1 is set. The final parse uses the current culture.
+        /// MinusIsM1 is set. The final parse takes Delimiter as the decimal mark.
         /// </summary>
         public double GetValue()
         {
@@ -339,7 +340,7 @@ namespace XmlWin.Controls
             else
                 if (sValue[0] == '-' && sValue[1] == _Delimiter) return 0;   // '-.'
 
-            return Convert.ToDouble(sValue);
+            return ToDouble(sValue);
         }
 
         /// <summary>
@@ -393,12 +394,22 @@ namespace XmlWin.Controls
                 // Zruší mezery
                 sValue = NoSpaces(sValue, false);
 
-                return Convert.ToDouble(sValue);
+                return ToDouble(sValue);
             }
             else
             {
                 throw new FormatException();
             }
+        }
+
+        /// <summary>
+        /// Parses text whose only decimal mark is Delimiter, whatever the current culture.
+        /// </summary>
+        private double ToDouble(string asValue)
+        {
+            NumberFormatInfo nfi = new NumberFormatInfo();
+            nfi.NumberDecimalSeparator = _Delimiter.ToString();
+            return Convert.ToDouble(asValue, nfi);
         }
 
         public void DoFormat()
