@@ -2349,7 +2349,7 @@ namespace XmlWin
                   addr.BeginUpdate();
                   if (LoadNodes(addr.Nodes, xr))
                   {
-                    acts = actl;
+                    if (actl != null) acts = actl;
                     actl = stk.Pop();
                   }
                   addr.EndUpdate();
@@ -2357,16 +2357,22 @@ namespace XmlWin
                 else if (acts is ComboBox)
                 {
                   LoadCombo(((ComboBox)acts).Items, xr);
-                  if (actl != null) AddControl(acts, actl);
-                  acts = actl;
+                  if (actl != null)
+                  {
+                    AddControl(acts, actl);
+                    acts = actl;
+                  }
                   actl = stk.Pop();
                 }
                 else
                   if (acts is ToolStrip)
                   {
                     LoadTS((ToolStrip)acts, xr);
-                    if (actl != null) AddControl(acts, actl);
-                    acts = actl;
+                    if (actl != null)
+                    {
+                      AddControl(acts, actl);
+                      acts = actl;
+                    }
                     actl = stk.Pop();
                   }
               }

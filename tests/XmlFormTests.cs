@@ -139,6 +139,10 @@ namespace XmlWin.Tests
             Assert.Equal("g", group.Name);
             Assert.Equal("B", Assert.Single(group.Controls.Cast<Control>()).Text);
             Assert.Equal("", form.Error);
+
+            Assert.Equal("A", Assert.IsType<ComboBox>(form.LoadXmlControl("<combo><item text='A' value='1'/></combo>")).Items[0].ToString());
+            Assert.Equal("A", Assert.IsType<TreeView>(form.LoadXmlControl("<tree><node text='A'/></tree>")).Nodes[0].Text);
+            Assert.Equal("T", Assert.IsType<ToolStrip>(form.LoadXmlControl("<toolstrip><tsbutton text='T'/></toolstrip>")).Items[0].Text);
         }
 
         [Fact]
