@@ -178,9 +178,10 @@ namespace XmlWin
 			{
 				StreamWriter sw = new StreamWriter(Program.AppDir + @"dingo.ini");
 				sw.WriteLine("URL=" + tstURL.Text);
-				foreach (ComboBoxItemEx it in tstURL.Items)
+				// Oldest first, because LoadCfg puts each I= line at the top of the list.
+				for (int i = tstURL.Items.Count - 1; i >= 0; i--)
 				{
-					sw.WriteLine("I=" + it.Name);
+					sw.WriteLine("I=" + (tstURL.Items[i] as ComboBoxItemEx).Name);
 				}
 				sw.Close();
 				result = true;

@@ -34,6 +34,17 @@ namespace XmlWin.Tests
         }
 
         [Fact]
+        public void SavedHistoryComesBackInTheSameOrder()
+        {
+            MainForm main = ShowMain();
+            main.AddUrl("a");
+            main.AddUrl("b");
+            Assert.True(main.SaveCfg());
+            using (MainForm again = new MainForm())
+                Assert.Equal(new[] { "b", "a" }, Url(again).Items.Cast<object>().Select(o => o.ToString()));
+        }
+
+        [Fact]
         public void HistoryKeepsTwentyNewestWithoutRepeats()
         {
             MainForm main = ShowMain();
