@@ -109,43 +109,48 @@ namespace XmlWin
             List<PictureBox> boxes = lsImageControls;
 
             ClearError();
-            // Queue entries with a null box are skipped without loading.
-            for (int i = 0; i < fns.Count; i++)
-                if (boxes[i] != null)
-                {
-                    Image img = GetFromBuffer(fns[i]);
-                    if (img != null)
+            // The queue is emptied however the thread ends. Under Mono an abort inside
+            // GetResponse comes out as a WebException, so no catch below can be relied on for it.
+            try
+            {
+                // Queue entries with a null box are skipped without loading.
+                for (int i = 0; i < fns.Count; i++)
+                    if (boxes[i] != null)
                     {
-                        SetImage(boxes[i], img);
-                    }
-                    else
-                    {
-                        try
+                        Image img = GetFromBuffer(fns[i]);
+                        if (img != null)
                         {
-                            img = ImageFromFileEx(fns[i]);
-                            if (img != null)
+                            SetImage(boxes[i], img);
+                        }
+                        else
+                        {
+                            try
                             {
-                                AddToBuffer(fns[i], img);
-                                if (boxes[i] != null) SetImage(boxes[i], img);
+                                img = ImageFromFileEx(fns[i]);
+                                if (img != null)
+                                {
+                                    AddToBuffer(fns[i], img);
+                                    if (boxes[i] != null) SetImage(boxes[i], img);
+                                }
+                            }
+                            catch (ThreadAbortException)
+                            {
+                                // Thread was aborted
+                                throw;
+                            }
+                            catch (Exception exc)
+                            {
+                                LogError(csCantLoadImage + fns[i] + "\n" + exc.ToString());
                             }
                         }
-                        catch (ThreadAbortException)
-                        {
-                            // Thread was aborted
-                            lsImageFileNames.Clear();
-                            lsImageControls.Clear();
-                            thr = null;
-                            throw;
-                        }
-                        catch (Exception exc)
-                        {
-                            LogError(csCantLoadImage + fns[i] + "\n" + exc.ToString());
-                        }
                     }
-                }
-            lsImageFileNames.Clear();
-            lsImageControls.Clear();
-            thr = null;
+            }
+            finally
+            {
+                lsImageFileNames.Clear();
+                lsImageControls.Clear();
+                thr = null;
+            }
             // Errors are collected over the whole batch and shown in a single message box at the
             // end.
             if (Error != "")

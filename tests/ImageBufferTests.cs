@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -20,6 +21,19 @@ namespace XmlWin.Tests
             Assert.Same(image, ((PictureBox)second.htControls["i"]).Image);
             Run(second, "resetimagebuffer", "x");
             Assert.Null(Program.DefImageBuffer.GetFromBuffer(Path.Combine(Dir, "p.png")));
+        }
+
+        [Fact]
+        public void StopImageLoadingLeavesNothingToLoadAgain()
+        {
+            new Bitmap(2, 2).Save(Path.Combine(Dir, "slow.png"));
+            string host = Serve(3000);
+            XmlForm form = Load("<form><image name='i' src='http://" + host + "slow.png'/></form>");
+            while (Requests == 0) Thread.Sleep(10);
+            Run(form, "stopimageloading", "x");
+            while (Program.DefImageBuffer.StillLoading()) Application.DoEvents();
+            Assert.Equal(0, Program.DefImageBuffer.QueueLength());
+            Assert.Null(((PictureBox)form.htControls["i"]).Image);
         }
 
         [Fact]

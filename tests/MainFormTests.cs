@@ -2,9 +2,6 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -61,35 +58,17 @@ namespace XmlWin.Tests
         {
             new Bitmap(3, 2).Save(Path.Combine(Dir, "pic.png"));
             Write("a.form.xml", "<form x='40' y='30' onload=\"loaded = 'yes'\"><image name='img' src='pic.png'/></form>");
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            HttpListener http = new HttpListener();
-            http.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            http.Start();
-            new Thread(() =>
-            {
-                while (http.IsListening)
-                {
-                    HttpListenerContext ctx;
-                    try { ctx = http.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
-                    byte[] body = File.ReadAllBytes(Path.Combine(Dir, ctx.Request.Url.AbsolutePath.TrimStart('/')));
-                    ctx.Response.OutputStream.Write(body, 0, body.Length);
-                    ctx.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
+            string host = Serve(0);
 
             MainForm main = ShowMain();
-            Enter(main, "127.0.0.1:" + port + "/a.form.xml");
+            Enter(main, host + "a.form.xml");
             while (Program.DefImageBuffer.StillLoading()) Application.DoEvents();
-            http.Stop();
 
             XmlForm form = (XmlForm)Assert.Single(main.MdiChildren);
             Assert.Equal(new Point(40, 30), form.Location);
             Assert.Equal("yes", Program.DefRunner.GetVar("loaded"));
             Assert.Equal(new Size(3, 2), ((PictureBox)form.htControls["img"]).Image.Size);
-            Assert.Equal("http://127.0.0.1:" + port + "/a.form.xml", Url(main).Items[0].ToString());
+            Assert.Equal("http://" + host + "a.form.xml", Url(main).Items[0].ToString());
         }
 
         [Fact]

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -64,6 +67,38 @@ namespace XmlWin.Tests
                 .Invoke(target, args);
         }
 
+        private HttpListener http;
+        /// <summary> Requests that Serve has answered or is answering. </summary>
+        protected int Requests;
+
+        /// <summary>
+        /// Serves the folder's files over http on this machine, each after the given delay, and
+        /// returns the address without "http://", as typed in the address bar.
+        /// </summary>
+        protected string Serve(int delay)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string host = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            http = new HttpListener();
+            http.Prefixes.Add("http://" + host);
+            http.Start();
+            new Thread(() =>
+            {
+                while (http.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = http.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
+                    Requests++;
+                    Thread.Sleep(delay);
+                    byte[] body = File.ReadAllBytes(Path.Combine(Dir, ctx.Request.Url.AbsolutePath.TrimStart('/')));
+                    try { ctx.Response.OutputStream.Write(body, 0, body.Length); ctx.Response.Close(); } catch (Exception) { }
+                }
+            }) { IsBackground = true }.Start();
+            return host;
+        }
+
         protected MainForm ShowMain()
         {
             Program.frmMain = new MainForm();
@@ -79,6 +114,7 @@ namespace XmlWin.Tests
                 Program.frmMain.Dispose();
                 Program.frmMain = null;
             }
+            if (http != null) http.Stop();
             Directory.Delete(Dir, true);
         }
     }
