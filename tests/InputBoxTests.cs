@@ -66,6 +66,14 @@ namespace XmlWin.Tests
             Assert.Equal(Color.Red, box.ForeColor);
             box.DoFormat();
             Assert.Equal("-1 234,00", box.Text);
+            box.Text = "-123456";
+            Assert.Equal("-123 456", box.Text);
+            box.Text = "-,5";
+            Assert.Equal(-0.5, Run(form, "v = n.value", "v"));
+            Assert.Equal(-0.5, box.GetValueOrThrow());
+            box.Value = 12.5;
+            box.Text += "x";
+            Assert.Equal(12.5, box.GetValue());
             TextBoxExNum dot = (TextBoxExNum)form.htControls["d"];
             dot.Text = "5";
             dot.DoFormat();

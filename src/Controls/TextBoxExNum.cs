@@ -149,6 +149,8 @@ namespace XmlWin.Controls
                         }
                     }
                     else this.Text = "";
+                    // An invalid edit that follows brings back this value, not an older text.
+                    s_OldText = this.Text;
                 }
                 finally
                 {
@@ -226,8 +228,8 @@ namespace XmlWin.Controls
 
         /// <summary>
         /// Inserts a space every three digits left of aiDotIndex, or left of the end when there is
-        /// no mark. For example, "1234567" becomes "1 234 567". The loop stops before index 0, so a
-        /// leading '-' never gets a space after it.
+        /// no mark. For example, "1234567" becomes "1 234 567". The loop stops at the first digit,
+        /// so a leading '-' never gets a space after it.
         /// </summary>
         private string AddSpaces(string asText,int aiDotIndex)
         {
@@ -236,7 +238,7 @@ namespace XmlWin.Controls
            if (aiDotIndex<0)
               aiDotIndex = asText.Length;
            // Going right to left keeps the indexes on the left stable while spaces are inserted.
-           for (int i = aiDotIndex-1; i>0; i--)
+           for (int i = aiDotIndex-1; i>0 && asText[i-1]!='-'; i--)
            {
               if (++iCnt==3)
               {
@@ -305,7 +307,7 @@ namespace XmlWin.Controls
 
         /// <summary>
         /// Parses after turning every mark into Delimiter and removing spaces. A lone mark, a lone
-        /// "-" or "-" followed by a mark gives 0 rather than throwing. A lone "-" gives -1 when
+        /// "-" or "-" followed only by a mark gives 0 rather than throwing. A lone "-" gives -1 when
         /// MinusIsM1 is set. The final parse takes Delimiter as the decimal mark.
         /// </summary>
         public double GetValue()
@@ -338,13 +340,13 @@ namespace XmlWin.Controls
                 }
             }
             else
-                if (sValue[0] == '-' && sValue[1] == _Delimiter) return 0;   // '-.'
+                if (sValue.Length == 2 && sValue[0] == '-' && sValue[1] == _Delimiter) return 0;   // '-.'
 
             return ToDouble(sValue);
         }
 
         /// <summary>
-        /// False for empty text, a lone mark, a lone "-" or "-" followed by a mark. Other text is
+        /// False for empty text, a lone mark, a lone "-" or "-" followed only by a mark. Other text is
         /// not parsed here.
         /// </summary>
         public bool IsValid()
@@ -373,7 +375,7 @@ namespace XmlWin.Controls
             }
             else
             {
-                if (sValue[0] == '-' && sValue[1] == _Delimiter)
+                if (sValue.Length == 2 && sValue[0] == '-' && sValue[1] == _Delimiter)
                     return false;   // '-.'
             }
 
