@@ -58,14 +58,18 @@ namespace XmlWin
             WebResponse rsp = null;
             Stream strm = null;
             Image im = null;
-            if (sImageFileName.Length >= 7 && sImageFileName.Substring(0, 7).ToUpper() == "HTTP://")
+            if (sImageFileName.Length >= 7 && sImageFileName.Substring(0, 7).ToUpper() == "HTTP://" || sImageFileName.ToUpper().StartsWith("HTTPS://"))
             {
                 try
                 {
                     req = System.Net.WebRequest.Create(sImageFileName);
                     rsp = req.GetResponse();
                     strm = rsp.GetResponseStream();
-                    im = Image.FromStream(strm);
+                    // The image keeps reading its stream as long as it lives, so it gets a copy in
+                    // memory that is never closed.
+                    MemoryStream ms = new MemoryStream();
+                    strm.CopyTo(ms);
+                    im = Image.FromStream(ms);
                 }
                 finally
                 {
@@ -101,36 +105,34 @@ namespace XmlWin
         }
         /// <summary>
         /// Runs on the loader thread; the two queue lists are read by index, so names and boxes
-        /// must stay paired.
+        /// must stay paired. The UI thread adds to them meanwhile, so each access takes the lock.
         /// </summary>
         private void LoadImages()
         {
-            List<string> fns = lsImageFileNames;
-            List<PictureBox> boxes = lsImageControls;
-
             ClearError();
             // The queue is emptied however the thread ends. Under Mono an abort inside
             // GetResponse comes out as a WebException, so no catch below can be relied on for it.
             try
             {
-                // Queue entries with a null box are skipped without loading.
-                for (int i = 0; i < fns.Count; i++)
-                    if (boxes[i] != null)
+                // Queue entries with a null box are skipped without loading. An entry queued while
+                // this runs is loaded too, up to the step that finds none left and ends the loading.
+                for (int i = 0; NextInQueue(i, out string fn, out PictureBox pb); i++)
+                    if (pb != null)
                     {
-                        Image img = GetFromBuffer(fns[i]);
+                        Image img = GetFromBuffer(fn);
                         if (img != null)
                         {
-                            SetImage(boxes[i], img);
+                            SetImage(pb, img);
                         }
                         else
                         {
                             try
                             {
-                                img = ImageFromFileEx(fns[i]);
+                                img = ImageFromFileEx(fn);
                                 if (img != null)
                                 {
-                                    AddToBuffer(fns[i], img);
-                                    if (boxes[i] != null) SetImage(boxes[i], img);
+                                    AddToBuffer(fn, img);
+                                    if (pb != null) SetImage(pb, img);
                                 }
                             }
                             catch (ThreadAbortException)
@@ -140,16 +142,15 @@ namespace XmlWin
                             }
                             catch (Exception exc)
                             {
-                                LogError(csCantLoadImage + fns[i] + "\n" + exc.ToString());
+                                LogError(csCantLoadImage + fn + "\n" + exc.ToString());
                             }
                         }
                     }
             }
             finally
             {
-                lsImageFileNames.Clear();
-                lsImageControls.Clear();
-                thr = null;
+                // After an abort; a thread that ended in NextInQueue may already have a successor.
+                lock (this) if (thr == Thread.CurrentThread) EndLoading();
             }
             // Errors are collected over the whole batch and shown in a single message box at the
             // end.
@@ -158,6 +159,29 @@ namespace XmlWin
                 MessageBox.Show(Error,
                     "Upozornění", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
             }
+        }
+
+        /// <summary>
+        /// Gives the entry at index i, or, past the end, empties the queue and ends the loading in
+        /// the same step, so that StartLoading finds the thread either still looking or gone.
+        /// </summary>
+        private bool NextInQueue(int i, out string fn, out PictureBox pb)
+        {
+            lock (this)
+            {
+                bool found = i < lsImageFileNames.Count;
+                fn = found ? lsImageFileNames[i] : null;
+                pb = found ? lsImageControls[i] : null;
+                if (!found) EndLoading();
+                return found;
+            }
+        }
+
+        private void EndLoading()
+        {
+            lsImageFileNames.Clear();
+            lsImageControls.Clear();
+            thr = null;
         }
 
         /// <summary>
@@ -179,8 +203,11 @@ namespace XmlWin
         /// </summary>
         public void AddToQueue(string sImageFileName, PictureBox pb)
         {
-            lsImageFileNames.Add(sImageFileName);
-            lsImageControls.Add(pb);
+            lock (this)
+            {
+                lsImageFileNames.Add(sImageFileName);
+                lsImageControls.Add(pb);
+            }
         }
 
         /// <summary>
@@ -188,7 +215,7 @@ namespace XmlWin
         /// </summary>
         public int QueueLength()
         {
-            return lsImageFileNames.Count;
+            lock (this) return lsImageFileNames.Count;
         }
 
         /// <summary>
@@ -216,15 +243,18 @@ namespace XmlWin
         {
             // Returns false only while a previous load is still running; an empty queue starts
             // nothing and returns true.
-            if (lsImageFileNames.Count > 0)
+            lock (this)
             {
-                if (thr != null) // run on other funcion ?
-                    if (thr.IsAlive) // if yes, can not stop it, return "busy"
-                        return false;
-                thr = new Thread(new ThreadStart(LoadImages));
-                thr.Start();
+                if (lsImageFileNames.Count > 0)
+                {
+                    if (thr != null) // run on other funcion ?
+                        if (thr.IsAlive) // if yes, can not stop it, return "busy"
+                            return false;
+                    thr = new Thread(new ThreadStart(LoadImages));
+                    thr.Start();
+                }
+                return true;
             }
-            return true;
         }
 
         /// <summary>
