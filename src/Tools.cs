@@ -28,7 +28,7 @@ namespace XmlWin
                     if (fn.Length > 5)
                     {
                         s = fn.Substring(0, 5).ToUpper();
-                        if (s == "FILE:" || s == "HTTP:") return fn;
+                        if (s == "FILE:" || s == "HTTP:" || fn.ToUpper().StartsWith("HTTPS:")) return fn;
                     }
                     // Any other text with a colon and no known scheme is taken as a host name.
                     return "http://" + fn;
@@ -41,12 +41,13 @@ namespace XmlWin
                     if (fn[1] == '/') return "http:" + fn; // máme "//www.atrey.karlin.mff.cuni.cz/pub"
 
                     // Searching from index 8 skips the "//" after the scheme, so the first slash
-                    // found ends the host part.
-                    pos2 = old.IndexOf('/', 8);
-                    pos = old.IndexOf('\\', 8);
+                    // found ends the host part. A shorter name has no host part.
+                    pos2 = old.IndexOf('/', Math.Min(8, old.Length));
+                    pos = old.IndexOf('\\', Math.Min(8, old.Length));
                     if (pos > 0 && (pos2 < 0 || pos < pos2)) pos2 = pos;
-                    // With no slash after the host, fn is returned unchanged.
-                    if (pos2 < 0) return fn;
+                    // With no slash after the host, an address is all host and fn follows it; a
+                    // name without a scheme gives fn unchanged.
+                    if (pos2 < 0) return old.IndexOf("://") >= 0 ? old + fn : fn;
                     return old.Substring(0, pos2) + fn;
                 }
                 else if (fn[0] == '.')

@@ -18,6 +18,9 @@ namespace XmlWin.Tests
             Assert.Equal("FILE:///z.png", Tools.MergeFileName("http://h/a", "FILE:///z.png"));
             Assert.Equal(@"file:///C:\z.png", Tools.MergeFileName("http://h/a", @"C:\z.png"));
             Assert.Equal("http://host:8080/z", Tools.MergeFileName("http://h/a", "host:8080/z"));
+            Assert.Equal("https://s/z.png", Tools.MergeFileName("http://h/a", "https://s/z.png"));
+            Assert.Equal("/z.png", Tools.MergeFileName("a.xml", "/z.png"));
+            Assert.Equal("http://h/z.png", Tools.MergeFileName("http://h", "/z.png"));
         }
 
         [Fact]
