@@ -844,7 +844,9 @@ namespace XmlWin
         else if (ic is TabControl)
         {
           // For a TabControl the value is a page index, and a percentage is taken of the page
-          // count. Out-of-range indexes are ignored.
+          // count. Out-of-range indexes are ignored. While the form loads there are no pages yet,
+          // so the value is kept as SELECTEDINDEX is.
+          if (((TabControl)ic).TabCount == 0) return SetControlProperty(ic, "SELECTEDINDEX", aoPropValue);
           int iIndex = GetInt(aoPropValue, ((TabControl)ic).TabPages.Count);
           if (iIndex >= 0 && iIndex < ((TabControl)ic).TabCount)
             ((TabControl)ic).SelectedIndex = iIndex;
@@ -1227,7 +1229,8 @@ namespace XmlWin
       {
         if (ic is SplitContainer)
         {
-          ((SplitContainer)ic).SplitterDistance = GetInt(aoPropValue, ((SplitContainer)ic).Size.Width);
+          // A horizontal splitter moves up and down, so a percentage is of the height.
+          ((SplitContainer)ic).SplitterDistance = GetInt(aoPropValue, ((SplitContainer)ic).Orientation == Orientation.Horizontal ? ((SplitContainer)ic).Size.Height : ((SplitContainer)ic).Size.Width);
           return 0;
         }
         return 2;
@@ -1952,8 +1955,9 @@ namespace XmlWin
       lsImageFileNames = new List<string>();
       lsImageControls = new List<Control>();
 
-      // Reloading replaces all controls, functions and the pending onload script of the form.
-      this.Controls.Clear();
+      // Reloading replaces all controls, functions and the pending onload script of the form. The
+      // old controls are disposed, which also takes them out of Controls.
+      while (this.Controls.Count > 0) this.Controls[0].Dispose();
 
       sOnLoad = "";
 
@@ -2542,6 +2546,7 @@ namespace XmlWin
       }
       catch (Exception e)
       {
+        if (xw != null) xw.Close();
         if (throwException) throw;
         LogError(e.ToString());
         bRes = false;
