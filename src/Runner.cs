@@ -50,7 +50,7 @@ public class Runner
 
 	public Runner()
 	{
-		string s = CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator;
+		string s = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 		chrDelimiter = s[0];
 		ResetVariables();
 	}
@@ -96,7 +96,7 @@ public class Runner
 		{
 			string sHeader = s.Substring(0, 5).ToUpper();
 
-			if (sHeader != "HTTP:" && sHeader != "FILE:") s = "http://" + s;
+			if (sHeader != "HTTP:" && sHeader != "FILE:" && !s.ToUpper().StartsWith("HTTPS:")) s = "http://" + s;
 		}
 
 		XmlForm xf = Program.frmMain.OpenXml(s);
@@ -217,7 +217,11 @@ public class Runner
 			n = i + 1;
 			ascii = (int)s[i];
 
-			if (ascii >= 128)
+			if (ascii >= 2048)
+			{
+				ss += "%" + Hex2(ascii / 4096 + 224) + "%" + Hex2(ascii / 64 % 64 + 128) + "%" + Hex2(ascii % 64 + 128);
+			}
+			else if (ascii >= 128)
 			{
 				ss += "%" + Hex2(ascii / 64 + 192) + "%" + Hex2(ascii % 64 + 128);
 			}
@@ -257,6 +261,18 @@ public class Runner
 
 				if (out_n < 192 || out_p < 128 || out_p >= 192) throw new Exception(csInvalidUtf8);
 				out_n = (out_n - 192) * 64 + out_p - 128;
+
+				// A lead byte from 224 up gives 2048 or more here and has a third byte.
+				if (out_n >= 2048)
+				{
+					if (s[i + 1] != '%') throw new Exception(csExpectPercent + s[i + 1]);
+
+					out_p = Unhex(s.Substring(i + 2, 2));
+					i += 3;
+
+					if (out_p < 128 || out_p >= 192) throw new Exception(csInvalidUtf8);
+					out_n = (out_n - 2048) * 64 + out_p - 128;
+				}
 			}
 
 			ss += (char)out_n;
@@ -758,7 +774,7 @@ public class Runner
 		else if ((oLeft is double || oLeft is int) &&
 				 (oRight is double || oRight is int))
 			n = Convert.ToDouble(oLeft).CompareTo(Convert.ToDouble(oRight));
-		else if (oLeft is string || oRight is string)
+		else if ((oLeft is string || oRight is string) && oLeft != null && oRight != null)
 			n = oLeft.ToString().CompareTo(oRight.ToString());
 		else if (oLeft is bool || oRight is bool)
 			n = Convert.ToBoolean(oLeft).CompareTo(Convert.ToBoolean(oRight));

@@ -127,11 +127,12 @@ namespace XmlWin
                     sLast = sInput.Substring(iSaveIndex-1,iIndex2-iSaveIndex+2);
                     return sLast;
                  case '/':
-                    // The character after '/' is read without a length check, so a '/' at the very
-                    // end of the input makes this throw IndexOutOfRange.
-                    switch (sInput[iIndex])
+                    // At the very end of the input there is no next character, and '/' stands alone.
+                    switch (iIndex<sInput.Length ? sInput[iIndex] : ' ')
                     {
                        case '*':
+                          // The opening '*' is stepped over, so it can't also close the comment.
+                          iIndex++;
                           do
                           {
                              iIndex++;
@@ -160,7 +161,7 @@ namespace XmlWin
                     }
                     break;
                  case '*':
-                    if (sInput[iIndex]=='/') // end '*/'
+                    if (iIndex<sInput.Length && sInput[iIndex]=='/') // end '*/'
                     {
                        iIndex++;
                        sLast = sInput.Substring(iStart,2);
@@ -168,7 +169,7 @@ namespace XmlWin
                     }
                     break;
                  case '+':
-                    switch (sInput[iIndex])
+                    switch (iIndex<sInput.Length ? sInput[iIndex] : ' ')
                     {
                        case '+':
                        case '=':
@@ -178,7 +179,7 @@ namespace XmlWin
                     }
                     break;
                  case '-':
-                    switch (sInput[iIndex])
+                    switch (iIndex<sInput.Length ? sInput[iIndex] : ' ')
                     {
                        case '-':
                        case '=':

@@ -68,9 +68,10 @@ namespace XmlWin.Tests
         public void ControlFlowBranchesAndLoops()
         {
             XmlForm form = Form();
-            Run(form, "i = 0; s = 0\nwhile i lt 5 {\n i = i + 1; s = s + i\n}\nif s != 15 { r = 'bad' } else { r = 'ok' }\nif s !gt 14 { r = 'bad' }", "s");
+            Run(form, "i = 0; s = 0\nwhile i lt 5 {\n i = i + 1; s = s + i\n}\nif s != 15 { r = 'bad' } else { r = 'ok' }\nif s !gt 14 { r = 'bad' }\nif r != null { q = 1 }", "s");
             Assert.Equal(15, Program.DefRunner.GetVar("s"));
             Assert.Equal("ok", Program.DefRunner.GetVar("r"));
+            Assert.Equal(1, Program.DefRunner.GetVar("q"));
             Run(form, "ifset s { a = 1 }\nifnotset zz { b = 1 }\nifset zz { c = 1 }\nifnotset lbl { c = 1 }\nunset s\nexecute 'd = ' + '2'", "a");
             Assert.Equal(1, Program.DefRunner.GetVar("a"));
             Assert.Equal(1, Program.DefRunner.GetVar("b"));
@@ -96,6 +97,8 @@ namespace XmlWin.Tests
             XmlForm form = Form();
             Assert.Equal("a%20b%2Fc%C4%8D", Eval(form, "wrap 'a b/cč'"));
             Assert.Equal("a b/cč", Eval(form, "unwrap 'a%20b%2Fc%C4%8D'"));
+            Assert.Equal("%E2%82%AC", Eval(form, "wrap '€'"));
+            Assert.Equal("€", Eval(form, "unwrap '%E2%82%AC'"));
             Run(form, "c = crypt 'secret'; p = decrypt c", "c");
             Assert.NotEqual("secret", Program.DefRunner.GetVar("c"));
             Assert.Equal("secret", Program.DefRunner.GetVar("p"));
