@@ -12,7 +12,7 @@ namespace XmlWin
 	/// </summary>
 	public class MainForm : System.Windows.Forms.Form
 	{
-		public static MainForm Instance1 = null;
+		public static MainForm Instance = null;
 
 		const int ciMaxUrlsRemember = 20;
 
@@ -69,32 +69,32 @@ namespace XmlWin
 		{
 			Program.DefLog.ClearError();
 			this.Cursor = Cursors.WaitCursor;
-			XmlForm newForm1 = new XmlForm();
-			if (newForm1.LoadXml(s))
+			XmlForm newForm = new XmlForm();
+			if (newForm.LoadXml(s))
 			{
-				if (newForm1.Error != "") MessageBox.Show(
-					newForm1.Error, "Upozornění",
+				if (newForm.Error != "") MessageBox.Show(
+					newForm.Error, "Upozornění",
 					MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				// The position set by LoadXml is read before Show and restored afterwards, because
 				// showing as an MDI child can move the form. If either coordinate is -1, the form
 				// keeps the placement Show gave it.
-				int x = newForm1.Location.X;
-				int y = newForm1.Location.Y;
-				newForm1.MdiParent = Program.frmMain;
-				newForm1.Show();
-				if (x != -1 && y != -1) newForm1.Location = new Point(x, y);
-				newForm1.DoOnLoad();
+				int x = newForm.Location.X;
+				int y = newForm.Location.Y;
+				newForm.MdiParent = Program.frmMain;
+				newForm.Show();
+				if (x != -1 && y != -1) newForm.Location = new Point(x, y);
+				newForm.DoOnLoad();
 			}
 			else
 			{
-				MessageBox.Show(newForm1.Error, "Chyba",
+				MessageBox.Show(newForm.Error, "Chyba",
 					MessageBoxButtons.OK, MessageBoxIcon.Error);
-				newForm1.Dispose();
+				newForm.Dispose();
 				// Null tells callers that the load failed, so nothing is added to the history.
-				newForm1 = null;
+				newForm = null;
 			}
 			this.Cursor = Cursors.Default;
-			return newForm1;
+			return newForm;
 		}
 
 		private XmlForm OpenUrl(string url, bool setTstUrl)
@@ -203,7 +203,7 @@ namespace XmlWin
 		}
 
 
-		private void toolStripButton1_Click(object sender, System.EventArgs e)
+		private void tsbFile_Click(object sender, System.EventArgs e)
 		{
 			openFileDialog1.FileName = "*.form.xml";
 			if (openFileDialog1.ShowDialog() == DialogResult.OK)
@@ -263,12 +263,12 @@ namespace XmlWin
 
 		private void MainForm_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
 		{
-			Instance1 = null;
+			Instance = null;
 		}
 
 		private void MainForm_Load(object sender, System.EventArgs e)
 		{
-			Instance1 = this;
+			Instance = this;
 		}
 
 
@@ -331,7 +331,7 @@ namespace XmlWin
 			this.tsbFile.Name = "tsbFile";
 			this.tsbFile.Size = new System.Drawing.Size(27, 22);
 			this.tsbFile.Text = "&File";
-			this.tsbFile.Click += new System.EventHandler(this.toolStripButton1_Click);
+			this.tsbFile.Click += new System.EventHandler(this.tsbFile_Click);
 			// 
 			// toolStripSeparator1
 			// 

@@ -147,7 +147,7 @@ namespace XmlWin
 
         }
 
-        private void EditChoiceForm_FormClosed(object sender, FormClosedEventArgs e)
+        private void MenuForm_FormClosed(object sender, FormClosedEventArgs e)
         {
             uniq = null;
         }

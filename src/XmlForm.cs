@@ -2039,17 +2039,17 @@ namespace XmlWin
                   // element's end tag still pops.
                   if (sName != "PANEL") { LogError(csNotPanel + sName); break; }
 
-                  SplitContainer addr = (SplitContainer)actl;
+                  SplitContainer split = (SplitContainer)actl;
                   // The first panel element fills Panel1 and the second fills Panel2. The slot
                   // counts as free while its panel has no children, so a panel element with no
                   // children leaves the slot free and the next panel element lands in it again.
-                  if (addr.Panel1.Controls.Count == 0)
+                  if (split.Panel1.Controls.Count == 0)
                   {
-                    acts = addr.Panel1;
+                    acts = split.Panel1;
                   }
-                  else if (addr.Panel2.Controls.Count == 0)
+                  else if (split.Panel2.Controls.Count == 0)
                   {
-                    acts = addr.Panel2;
+                    acts = split.Panel2;
                   }
                   else
                   {
@@ -2085,14 +2085,14 @@ namespace XmlWin
                   if (acts is TreeView)
                   {
                     if (actl != null) AddControl(acts, actl);
-                    TreeView addr = (TreeView)acts;
-                    addr.BeginUpdate();
-                    if (LoadNodes(addr.Nodes, xr))
+                    TreeView tree = (TreeView)acts;
+                    tree.BeginUpdate();
+                    if (LoadNodes(tree.Nodes, xr))
                     {
                       acts = actl;
                       actl = stk.Pop();
                     }
-                    addr.EndUpdate();
+                    tree.EndUpdate();
                   }
                   else if (acts is ComboBox)
                   {
@@ -2256,7 +2256,7 @@ namespace XmlWin
       Control actl = null;
       Control acts = null;
       Stack<Control> stk = new Stack<Control>();
-      int pendek = 0;
+      int depth = 0;
       string sName = "";
 
       lsImageFileNames = new List<string>();
@@ -2271,22 +2271,22 @@ namespace XmlWin
             bEmpty = xr.IsEmptyElement;
             sName = xr.Name.ToUpper();
 
-            // CODE elements are skipped completely. pendek counts open non-empty elements inside
+            // CODE elements are skipped completely. depth counts open non-empty elements inside
             // them and reaches 0 at the closing CODE tag.
             if (sName == "CODE")
             {
               if (!bEmpty)
               {
-                pendek = 1;
-                while (pendek > 0 && xr.Read())
+                depth = 1;
+                while (depth > 0 && xr.Read())
                 {
                   switch (xr.NodeType)
                   {
                     case XmlNodeType.Element:
-                      if (!xr.IsEmptyElement) pendek++;
+                      if (!xr.IsEmptyElement) depth++;
                       break;
                     case XmlNodeType.EndElement:
-                      pendek--;
+                      depth--;
                       break;
                     case XmlNodeType.Text:
                       break;
@@ -2304,14 +2304,14 @@ namespace XmlWin
               {
                 if (sName != "PANEL") { LogError(csNotPanel + sName); break; }
 
-                SplitContainer addr = (SplitContainer)actl;
-                if (addr.Panel1.Controls.Count == 0)
+                SplitContainer split = (SplitContainer)actl;
+                if (split.Panel1.Controls.Count == 0)
                 {
-                  acts = addr.Panel1;
+                  acts = split.Panel1;
                 }
-                else if (addr.Panel2.Controls.Count == 0)
+                else if (split.Panel2.Controls.Count == 0)
                 {
-                  acts = addr.Panel2;
+                  acts = split.Panel2;
                 }
                 else
                 {
@@ -2349,14 +2349,14 @@ namespace XmlWin
                 if (acts is TreeView)
                 {
                   if (actl != null) AddControl(acts, actl);
-                  TreeView addr = (TreeView)acts;
-                  addr.BeginUpdate();
-                  if (LoadNodes(addr.Nodes, xr))
+                  TreeView tree = (TreeView)acts;
+                  tree.BeginUpdate();
+                  if (LoadNodes(tree.Nodes, xr))
                   {
                     if (actl != null) acts = actl;
                     actl = stk.Pop();
                   }
-                  addr.EndUpdate();
+                  tree.EndUpdate();
                 }
                 else if (acts is ComboBox)
                 {
