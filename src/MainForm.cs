@@ -56,7 +56,7 @@ namespace XmlWin
 			InitializeComponent();
 			tstURL.Text = "http://www.formviewer.example/samples/start_cz.form.xml";
 			tsbFile.Text = "&Soubor";
-			this.Text = "Dingo Browser 1.1";
+			this.Text = Program.AppVer;
 			Screen s = Screen.AllScreens[0];
 			Width = s.Bounds.Width;
 			Height = s.Bounds.Height - 64;
@@ -137,7 +137,7 @@ namespace XmlWin
 			Program.DefLog.ClearError();
 			try
 			{
-				StreamReader sr = new StreamReader(Program.AppDir + @"dingo.ini");
+				StreamReader sr = new StreamReader(Program.AppDir + Program.IniFileName);
 				string line = "";
 				string firstUrl = null;
 				while (!sr.EndOfStream)
@@ -176,7 +176,7 @@ namespace XmlWin
 			Program.DefLog.ClearError();
 			try
 			{
-				StreamWriter sw = new StreamWriter(Program.AppDir + @"dingo.ini");
+				StreamWriter sw = new StreamWriter(Program.AppDir + Program.IniFileName);
 				sw.WriteLine("URL=" + tstURL.Text);
 				// Oldest first, because LoadCfg puts each I= line at the top of the list.
 				for (int i = tstURL.Items.Count - 1; i >= 0; i--)

@@ -12,11 +12,11 @@ namespace XmlWin
         /// a new one.
         /// </summary>
         private static MenuForm uniq = null;
-        private string sTempFileName = "temp.form.xml";
+        private string sTempFileName = Program.TempFileName;
         private MenuForm()
         {
             InitializeComponent();
-            sTempFileName = Program.AppDir + "temp.form.xml";
+            sTempFileName = Program.AppDir + Program.TempFileName;
 
             btnSaveAs.Text = "Uložit jako";
             btnViewSource.Text = "Zobrazit zdrojový kód";

@@ -62,7 +62,7 @@ public class Runner
 		else
 			htVariables.Clear();
 
-		htVariables.Add("ApVer", "Dingo Browser 1.1");
+		htVariables.Add("ApVer", Program.AppVer);
 	}
 
 	public void UnsetVar(string sVarName)
