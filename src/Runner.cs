@@ -99,8 +99,7 @@ public class Runner
 			if (sHeader != "HTTP:" && sHeader != "FILE:" && !s.ToUpper().StartsWith("HTTPS:")) s = "http://" + s;
 		}
 
-		XmlForm xf = Program.frmMain.OpenXml(s);
-		return xf;
+		return Program.frmMain.OpenXml(s);
 	}
 
 	string GetString(SymbolReader sr)
@@ -215,7 +214,7 @@ public class Runner
 			if (i > n) ss += s.Substring(n, i - n);
 
 			n = i + 1;
-			ascii = (int)s[i];
+			ascii = s[i];
 
 			if (ascii >= 2048)
 			{
@@ -529,8 +528,7 @@ public class Runner
 					break;
 
 				case 3: //$
-					int n2 = Convert.ToInt32(oItem);
-					oItem = (char)n2;
+					oItem = (char)Convert.ToInt32(oItem);
 					break;
 
 				case 4:

@@ -130,7 +130,7 @@ namespace XmlWin
       if (ao == null) { LogError(csNullInt); return 0; }
       if (ao is int) return (int)ao;
       // Convert.ToInt32 on a double rounds half to even, so 2.5 gives 2 and 3.5 gives 4.
-      if (ao is double) return (Convert.ToInt32(ao));
+      if (ao is double) return Convert.ToInt32(ao);
 
       ao = Immediate(ao);
 
@@ -274,7 +274,6 @@ namespace XmlWin
     {
       int r, g, b;
       string sao;
-      Color colResult;
       int i;
 
       if (ao == null) { LogError(csNullColor); return Color.Black; }
@@ -416,7 +415,7 @@ namespace XmlWin
           else if (s == "BOTTOM") res |= AnchorStyles.Bottom;
           else if (s == "LEFT") res |= AnchorStyles.Left;
           else if (s == "RIGHT") res |= AnchorStyles.Right;
-          else if (s == "NONE") res = res;
+          else if (s == "NONE") { }
           else LogError(csInvalidAnchor + s);
         }
       }
@@ -526,9 +525,7 @@ namespace XmlWin
         }
       }
 
-      Font res = new Font(name, size, style);
-
-      return res;
+      return new Font(name, size, style);
     }
 
     #endregion
@@ -744,9 +741,7 @@ namespace XmlWin
 
       Hashtable htTag = (Hashtable)c.Tag;
 
-      object oRes = htTag[sName];
-
-      return oRes;
+      return htTag[sName];
     }
 
     #endregion
@@ -822,10 +817,7 @@ namespace XmlWin
       if (sName == "VALUE")
       {
         // default hodnota různých controlú. 
-        if (ic is XmlWin.Controls.TextBoxExInt) ((XmlWin.Controls.TextBoxExInt)ic).Text = GetStr(aoPropValue);
-        else if (ic is XmlWin.Controls.TextBoxExNum) ((XmlWin.Controls.TextBoxExNum)ic).Text = GetStr(aoPropValue);
-        else if (ic is XmlWin.Controls.TextBoxEx) ((XmlWin.Controls.TextBoxEx)ic).Text = GetStr(aoPropValue);
-        else if (ic is TextBox) ic.Text = GetStr(aoPropValue);
+        if (ic is TextBox) ic.Text = GetStr(aoPropValue);
         else if (ic is CheckBox) ((CheckBox)ic).Checked = GetBool(aoPropValue);
         else if (ic is RadioButton) ((RadioButton)ic).Checked = GetBool(aoPropValue);
         else if (ic is ProgressBar) ((ProgressBar)ic).Value = GetInt(aoPropValue, 100);
@@ -857,20 +849,7 @@ namespace XmlWin
 
       if (sName == "TEXT")
       {
-        if (ic is XmlWin.Controls.TextBoxExInt)
-        {
-          ((XmlWin.Controls.TextBoxExInt)ic).Text = GetStr(aoPropValue);
-        }
-        else if (ic is XmlWin.Controls.TextBoxExNum)
-        {
-          ((XmlWin.Controls.TextBoxExNum)ic).Text = GetStr(aoPropValue);
-        }
-        else if (ic is XmlWin.Controls.TextBoxEx)
-        {
-          ((XmlWin.Controls.TextBoxEx)ic).Text = GetStr(aoPropValue);
-        }
-        else
-          ic.Text = GetStr(aoPropValue);
+        ic.Text = GetStr(aoPropValue);
         return 0;
       }
 
@@ -1583,9 +1562,7 @@ namespace XmlWin
 
       Hashtable htTag = (Hashtable)tsi.Tag;
 
-      object oRes = htTag[sName];
-
-      return oRes;
+      return htTag[sName];
     }
 
     #endregion
@@ -1884,8 +1861,7 @@ namespace XmlWin
           {
             if (tsi is ToolStripComboBox)
             {
-              ToolStripComboBox tscbx = (ToolStripComboBox)tsi;
-              LoadCombo(tscbx.Items, xr);
+              LoadCombo(((ToolStripComboBox)tsi).Items, xr);
             }
             else
               do { } while (xr.Read() && xr.NodeType != XmlNodeType.EndElement);
@@ -2252,7 +2228,6 @@ namespace XmlWin
     private Control LoadXmlControlInner(XmlReader xr)
     {
       bool bEmpty = false;
-      Control ctlList = null;
       Control actl = null;
       Control acts = null;
       Stack<Control> stk = new Stack<Control>();
@@ -2397,9 +2372,7 @@ namespace XmlWin
 
       Program.DefImageBuffer.StartLoading();
 
-      ctlList = acts;
-
-      return ctlList;
+      return acts;
     }
     #endregion
     ///////////////////////////////////////////////////////////////////

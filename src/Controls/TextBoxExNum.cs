@@ -114,7 +114,7 @@ namespace XmlWin.Controls
         /// Null in design mode, and null for empty text when EmptyStringIsNull is set. Otherwise it
         /// returns GetValue, which gives 0 for empty text.
         /// </summary>
-        public object Value {
+        public new object Value {
             get {
                 if (this.DesignMode) return null;
                 if (_EmptyStringIsNull && this.Text == "") return null;
