@@ -58,7 +58,7 @@ namespace XmlWin
             WebResponse rsp = null;
             Stream strm = null;
             Image im = null;
-            if (sImageFileName.Length >= 7 && sImageFileName.Substring(0, 7).ToUpper() == "HTTP://" || sImageFileName.ToUpper().StartsWith("HTTPS://"))
+            if (Tools.IsWebAddress(sImageFileName))
             {
                 try
                 {

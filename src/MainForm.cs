@@ -101,8 +101,8 @@ namespace XmlWin
 		{
 			if (url == "") return null;
 			string s = url;
-			if (s.Length < 8 || s.Substring(0, 7).ToUpper() != "HTTP://" 
-				&& s.Substring(0, 7).ToUpper() != "FILE://" && s[1] != ':' && !s.ToUpper().StartsWith("HTTPS://"))
+			if (s.Length < 8 || !IsWebAddress(s)
+				&& s.Substring(0, 7).ToUpper() != "FILE://" && s[1] != ':')
 			{
 				s = "http://" + s;
 			}

@@ -50,7 +50,7 @@ namespace XmlWin
             if (sSource.Length >= 8 && sSource.Substring(0, 8).ToUpper() == "FILE:///")
                 sSource = sSource.Substring(8);
 
-            if (sSource.Length >= 7 && sSource.Substring(0, 7).ToUpper() == "HTTP://" || sSource.ToUpper().StartsWith("HTTPS://"))
+            if (Tools.IsWebAddress(sSource))
             {
                 WebRequest req = System.Net.WebRequest.Create(sSource);
                 WebResponse rsp = req.GetResponse();

@@ -12,6 +12,14 @@ namespace XmlWin
             return pos;
         }
 
+        /// <summary>
+        /// True for an http:// or https:// address, in any case.
+        /// </summary>
+        public static bool IsWebAddress(string s)
+        {
+            return s.ToUpper().StartsWith("HTTP://") || s.ToUpper().StartsWith("HTTPS://");
+        }
+
         public static string MergeFileName(string old, string fn)
         {
             int pos = 0, pos2 = 0;
